@@ -766,7 +766,8 @@ namespace pgm
 				// constructor throws, which is caught here and returns null.
 				int		dWidth  = inBmp.Width/div;
 				int		dHeight = inBmp.Height/div;
-				outBmp		= new  System.Drawing.Bitmap(dWidth,dHeight,PixelFormat.Format24bppRgb);
+				// 32bpp, because Mono's libgdiplus does not paint a 24bpp bitmap into the picture box.
+				outBmp		= new  System.Drawing.Bitmap(dWidth,dHeight,PixelFormat.Format32bppRgb);
 				System.Drawing.Graphics gr		= System.Drawing.Graphics.FromImage(outBmp);
 				gr.InterpolationMode=InterpolationMode.HighQualityBicubic;
 				Rectangle ir = new Rectangle(0,0,inBmp.Width,inBmp.Height);
