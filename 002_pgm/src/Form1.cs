@@ -1124,7 +1124,9 @@ namespace pgm
 			{
 				if (this.orgBmp == null) return;
 				// Rotation changes orgBmp itself; the display is then rebuilt from it at the
-				// current zoom.
+				// current zoom. It turns a fresh clone, because Mono's libgdiplus crashes when it
+				// turns a 24bpp bitmap that has already been drawn.
+				this.orgBmp = (System.Drawing.Bitmap)this.orgBmp.Clone();
 				this.orgBmp.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
 				cBsize_TextChanged(sender,e);
 			}
@@ -1139,6 +1141,7 @@ namespace pgm
 			try
 			{
 				if (this.orgBmp == null) return;
+				this.orgBmp = (System.Drawing.Bitmap)this.orgBmp.Clone();
 				this.orgBmp.RotateFlip(System.Drawing.RotateFlipType.Rotate270FlipNone);
 				cBsize_TextChanged(sender,e);
 			}
