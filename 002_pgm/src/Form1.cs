@@ -1018,7 +1018,9 @@ namespace pgm
 					this.adjustCoordinate(rect,ref rect2);
 				
 					e.Graphics.InterpolationMode	=InterpolationMode.HighQualityBicubic;
-					e.Graphics.DrawImage(bmp2,rect2,rect,System.Drawing.GraphicsUnit.Pixel );
+					// The whole bitmap, without a source rectangle: on a printer page Mono's libgdiplus
+					// takes the place of a drawing with a source rectangle in pixels as points.
+					e.Graphics.DrawImage(bmp2,rect2);
 				}
 				else
 				{
