@@ -44,11 +44,10 @@ namespace CImg
             try
             {
                 Rectangle rect1 = new Rectangle(0, 0, inBmp.Width, inBmp.Height);
-                // Only the size is kept here; the luminance, histogram and colour tables stay
-                // unset, so their getters return 0 or Color.Black and any failure is silently
-                // ignored.
+                // The size and the luminance, histogram and colour tables are built from a 24bpp
+                // copy; a failure to copy is silently ignored.
                 Bitmap bitmap1 = inBmp.Clone(rect1, PixelFormat.Format24bppRgb);
-                CimgInit(bitmap1);
+                CimgInitAndTables(bitmap1);
             }
             catch (Exception ex)
             { }
