@@ -284,7 +284,7 @@ public class Form1Tests
     {
         string folder = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
         Directory.CreateDirectory(folder);
-        string[] before = Directory.GetFiles(folder, "*.pdf");
+        DateTime start = DateTime.Now.AddSeconds(-1);
         Form1 f = Open(A);
         Click(f, "PMenuItemPrint_Click");
 
@@ -294,7 +294,7 @@ public class Form1Tests
         for (int i = 0; i < 60 && !File.Exists(png); i++)
         {
             Thread.Sleep(500);
-            foreach (string pdf in Directory.GetFiles(folder, "*.pdf").Except(before))
+            foreach (string pdf in Directory.GetFiles(folder, "*.pdf").Where(p => File.GetLastWriteTime(p) > start))
                 Process.Start("pdftoppm", "-r 20 -png -singlefile \"" + pdf + "\" \"" + png.Replace(".png", "") + "\"").WaitForExit();
         }
         Bitmap page = new Bitmap(png);
