@@ -37,10 +37,11 @@ public class CimgTests
     }
 
     [Fact]
-    public void L1_APhotoWithoutADateGivesNullAndNoThumbnail()
+    public void L1_APhotoWithoutADateGivesNullAndNoThumbnailAfterOneWithThem()
     {
         Cimg cimg = new Cimg();
         Bitmap bmp = null;
+        Assert.True(cimg.readFile(Photo("dated/a.jpg"), ref bmp));
         Assert.True(cimg.readFile(Photo("nodate.jpg"), ref bmp));
         Assert.Null(cimg.extractExifdate("yyyy/MM/dd"));
         Assert.Null(cimg.extractExifThumb());

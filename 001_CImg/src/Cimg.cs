@@ -424,6 +424,10 @@ namespace CImg
         private void extractExif(Bitmap bmp)
         {
             string exif = null;
+            // Cleared first, so a photo without a date or thumbnail does not report the previous
+            // photo's.
+            exifDate = new DateTime();
+            thumbImg = null;
 
             foreach (PropertyItem p in bmp.PropertyItems)
             {
@@ -439,7 +443,9 @@ namespace CImg
                     {
                         case 0x9003:
                             //exif 情報に含まれる撮影日時(原画像の生成日時)
-                            exifDate = DateTime.ParseExact(exif, "yyyy:MM:dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo);
+                            // A blank or malformed date leaves exifDate unset: the photo reads as
+                            // having no date.
+                            DateTime.TryParseExact(exif, "yyyy:MM:dd HH:mm:ss", System.Globalization.DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out exifDate);
                             break;
 
                         default:
