@@ -134,6 +134,7 @@ public class Form1Tests
         Assert.Equal(new[] { "a.jpg", "b.jpg" }, new[] { Path.GetFileName((string)list[0]), Path.GetFileName((string)list[1]) }.OrderBy(n => n));
         Assert.StartsWith(Path.GetFileName((string)list[0]) + ": 202", Status(f));
         Assert.True(((Button)Get(f, "bNext")).Enabled);
+        Assert.False(((Button)Get(f, "bPrev")).Enabled);
     }
 
     [Fact]
@@ -143,6 +144,8 @@ public class Form1Tests
         Assert.Equal("a.jpg: 2024/05/06 07:08:09", Status(f));
         Assert.Equal(new Size(320, 240), Shown(f).Size);
         Assert.Equal(2, ((ArrayList)Get(f, "listFname")).Count);
+        Assert.True(((Button)Get(f, "bNext")).Enabled);
+        Assert.False(((Button)Get(f, "bPrev")).Enabled);
     }
 
     [Fact]

@@ -147,7 +147,7 @@ namespace pgm
 
 				this.bNext.Enabled = this.bPrev.Enabled = false;
 				if (this.listFname.Count >1)
-					this.bNext.Enabled = this.bPrev.Enabled = true;
+					this.bNext.Enabled = true;
 			}
 			catch (System.SystemException ee)
 			{
@@ -713,7 +713,7 @@ namespace pgm
 
 			this.bNext.Enabled = this.bPrev.Enabled = false;
 			if (this.listFname.Count > 1)
-				this.bNext.Enabled = this.bPrev.Enabled = true;
+				this.bNext.Enabled = true;
 
 
 		}
