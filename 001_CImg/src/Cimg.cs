@@ -157,6 +157,7 @@ namespace CImg
                         matrix[x, y] = rgbInfo[i + x * 3];
                     }
                 }
+                bmp_mono.Dispose();
             }
             catch (Exception ex)
             {
@@ -335,6 +336,8 @@ namespace CImg
                 attributes.SetColorMatrix(matrix);
 
                 graphics.DrawImage(inBmp, rect, 0, 0, inBmp.Width, inBmp.Height, GraphicsUnit.Pixel, attributes);
+                attributes.Dispose();
+                graphics.Dispose();
             }
             catch (Exception ex)
             {

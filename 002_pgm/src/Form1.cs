@@ -775,6 +775,7 @@ namespace pgm
 				// scaling reaches the right and bottom edges instead of leaving a faded border.
 				Rectangle or = new Rectangle(0,0,outBmp.Width+1,outBmp.Height+1);
 				gr.DrawImage(inBmp,or,ir,System.Drawing.GraphicsUnit.Pixel);
+				gr.Dispose();
 			}
 			catch (System.SystemException ee)
 			{
@@ -872,6 +873,7 @@ namespace pgm
 			Size txtSize = TextRenderer.MeasureText(text,gFont);
 			TextRenderer.DrawText(gr,text,f2 , gDrawRectOrg, gColor);
 			gr.Dispose();
+			f2.Dispose();
 		}
 		private void drawStringOnImage(System.Drawing.Point pos)
 		{
@@ -1161,6 +1163,7 @@ namespace pgm
 				System.Drawing.Bitmap bmp2 = new System.Drawing.Bitmap(this.orgBmp);
 				this.drawStringOnOrgBmp(bmp2);
 				this.Cimg.saveFile(bmp2);
+				bmp2.Dispose();
 			}
 			catch (System.SystemException ee)
 			{
