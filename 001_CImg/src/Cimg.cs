@@ -45,12 +45,14 @@ namespace CImg
             {
                 Rectangle rect1 = new Rectangle(0, 0, inBmp.Width, inBmp.Height);
                 // The size and the luminance, histogram and colour tables are built from a 24bpp
-                // copy; a failure to copy is silently ignored.
+                // copy.
                 Bitmap bitmap1 = inBmp.Clone(rect1, PixelFormat.Format24bppRgb);
                 CimgInitAndTables(bitmap1);
             }
             catch (Exception ex)
-            { }
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
         #endregion
 
