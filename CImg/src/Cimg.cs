@@ -20,7 +20,7 @@ namespace CImg
 
         private int bmpWidth;  // 画像の幅
         private int bmpHeight; // 画像の高さ
-        private uint[] histgram;  //ヒストグラム 画素数/輝度
+        private uint[] histogram;  //ヒストグラム 画素数/輝度
         private byte[,] yMatrix; //輝度座標(x, y)
 
         private byte[,] rMatrix;
@@ -43,11 +43,11 @@ namespace CImg
         {
             try
             {
-                Rectangle rect1 = new Rectangle(0, 0, inBmp.Width, inBmp.Height);
+                Rectangle rect = new Rectangle(0, 0, inBmp.Width, inBmp.Height);
                 // The size and the luminance, histogram and colour tables are built from a 24bpp
                 // copy.
-                Bitmap bitmap1 = inBmp.Clone(rect1, PixelFormat.Format24bppRgb);
-                CimgInitAndTables(bitmap1);
+                Bitmap bitmap = inBmp.Clone(rect, PixelFormat.Format24bppRgb);
+                CimgInitAndTables(bitmap);
             }
             catch (Exception ex)
             {
@@ -65,7 +65,7 @@ namespace CImg
 
                 bmpWidth  = 0;        // 画像の幅
                 bmpHeight = 0;        // 画像の高さ
-                histgram  = null;// ヒストグラム 画素数/輝度
+                histogram  = null;// ヒストグラム 画素数/輝度
                 yMatrix   = null;  // 輝度座標(x, y)
 
                 rMatrix   = null;
@@ -109,10 +109,10 @@ namespace CImg
                 // The tables are built in this order because calcHist reads the yMatrix that toMat
                 // fills.
                 yMatrix = new byte[inBmp.Width, inBmp.Height];
-                histgram = new uint[256];
+                histogram = new uint[256];
 
                 toMat(inBmp, yMatrix);
-                calcHist(yMatrix, histgram);
+                calcHist(yMatrix, histogram);
                 toRGB(inBmp);
             }
             catch (Exception ex)
@@ -227,7 +227,7 @@ namespace CImg
         #endregion
 
         #region ヒストグラム作成
-        private void calcHist(byte[,] yMatrix, uint[] histgram)
+        private void calcHist(byte[,] yMatrix, uint[] histogram)
         {
             try
             {
@@ -236,9 +236,9 @@ namespace CImg
                 maxY = 0;
                 minY = 255;
 
-                for (int i = 0; i < histgram.Length; ++i)
+                for (int i = 0; i < histogram.Length; ++i)
                 {
-                    histgram[i] = 0;
+                    histogram[i] = 0;
                 }
                 for (int y = 0; y < yMatrix.GetLength(1); ++y)
                 {
@@ -246,7 +246,7 @@ namespace CImg
                     {
                         // A byte index is always 0 to 255, so it fits the 256 bins created in
                         // CimgInitAndTables.
-                        histgram[yMatrix[x, y]]++;
+                        histogram[yMatrix[x, y]]++;
 
                         if (maxY < yMatrix[x, y])
                         {
@@ -737,7 +737,7 @@ namespace CImg
             {
                 // A byte is always a valid bin, so 0 here only means the table was not built or no
                 // pixel has that luminance.
-                return histgram[Y];
+                return histogram[Y];
             }
             catch (Exception ex)
             {
@@ -768,9 +768,9 @@ namespace CImg
 
                 for (int tmpY = 0; tmpY < 256; tmpY++)
                 {
-                    if (maxYPixelsEl < histgram[tmpY])
+                    if (maxYPixelsEl < histogram[tmpY])
                     {
-                        maxYPixelsEl = histgram[tmpY];
+                        maxYPixelsEl = histogram[tmpY];
                     }
                 }
             }
@@ -798,7 +798,7 @@ namespace CImg
         #endregion
 
         #region RGBの値のアクセスメソッド
-        #region gettter
+        #region getter
 
         public byte getR(int x, int y)
         {

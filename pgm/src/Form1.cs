@@ -142,7 +142,7 @@ namespace pgm
 				// shows the message.
 				openFile(this.listFname[this.listFnameIndex].ToString(),ref this.orgBmp);
 				// Rebuilds the zoomed display and stamp for the new image at the current zoom.
-				cBsize_TextChanged(null,null);
+				cBsize_SelectedIndexChanged(null,null);
 				reDrawStringOnImage(new System.Drawing.Point(gDrawRect.Left,gDrawRect.Top));
 
 				this.bNext.Enabled = this.bPrev.Enabled = false;
@@ -157,7 +157,7 @@ namespace pgm
 		/// <summary> create rendered bitmap
 		/// </summary>
 		/// <param name="bmp"></param>
-		private void careateBitmap(System.Drawing.Bitmap bmp)
+		private void createBitmap(System.Drawing.Bitmap bmp)
 		{
 			// dispBmp and dispBmpOrg are always created together, so the null test on one covers
 			// both.
@@ -188,7 +188,7 @@ namespace pgm
 		/// <param name="bmp"></param>
 		private void openFile(string fname,ref System.Drawing.Bitmap bmp)
 		{
-			// readFile without a name is used when fname is null; careateBitmap runs only when the
+			// readFile without a name is used when fname is null; createBitmap runs only when the
 			// read succeeds.
 			this.Cimg	= new Cimg();
 			bool ret;
@@ -204,7 +204,7 @@ namespace pgm
 			{
 				// The read goes into the ref argument, but the display copies are made from
 				// orgBmp; every caller passes orgBmp as bmp.
-				careateBitmap(this.orgBmp);
+				createBitmap(this.orgBmp);
 			}
 		}
 		#endregion
@@ -528,7 +528,7 @@ namespace pgm
 			this.cBsize.Name = "cBsize";
 			this.cBsize.Size = new System.Drawing.Size(60, 20);
 			this.cBsize.TabIndex = 6;
-			this.cBsize.SelectedIndexChanged += new System.EventHandler(this.cBsize_TextChanged);
+			this.cBsize.SelectedIndexChanged += new System.EventHandler(this.cBsize_SelectedIndexChanged);
 			// 
 			// groupBox1
 			// 
@@ -688,27 +688,27 @@ namespace pgm
 				MessageBox.Show(ee.Message);
 			}
 		}
-		private void DropSub(String[] sDriped)
+		private void DropSub(String[] sDropped)
 		{
 			// A folder is recognised only as the first dropped item; the other items are then
 			// ignored. Files are listed as given, without checking their extension.
-			if (System.IO.Directory.Exists(sDriped[0]) == true)
+			if (System.IO.Directory.Exists(sDropped[0]) == true)
 			{
-				this.listTopDirs(sDriped[0]);
+				this.listTopDirs(sDropped[0]);
 			}
 			else
 			{
 				this.listFname.Clear();
-				for (int i=0; i< sDriped.Length; i++)
+				for (int i=0; i< sDropped.Length; i++)
 				{
-					listFname.Add(sDriped[i]);
+					listFname.Add(sDropped[i]);
 				}
 			}
 			this.listFnameIndex = 0;
 
 
 			this.openFile(this.listFname[this.listFnameIndex].ToString(),ref this.orgBmp);
-			cBsize_TextChanged(null,null);
+			cBsize_SelectedIndexChanged(null,null);
 			reDrawStringOnImage(new System.Drawing.Point(gDrawRect.Left,gDrawRect.Top));
 
 			this.bNext.Enabled = this.bPrev.Enabled = false;
@@ -739,7 +739,7 @@ namespace pgm
 		private void DragDropFileOpen(string fname,ref System.Drawing.Bitmap orgBmp)
 		{
 			this.openFile(fname,ref orgBmp);
-			cBsize_TextChanged(null,null);
+			cBsize_SelectedIndexChanged(null,null);
 			reDrawStringOnImage(new System.Drawing.Point(gDrawRect.Left,gDrawRect.Top));
 		}
 
@@ -785,7 +785,7 @@ namespace pgm
 			return(outBmp);
 		}
 
-		private void cBsize_TextChanged(object sender, System.EventArgs e)
+		private void cBsize_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			try
 			{
@@ -1132,7 +1132,7 @@ namespace pgm
 				// turns a 24bpp bitmap that has already been drawn.
 				this.orgBmp = (System.Drawing.Bitmap)this.orgBmp.Clone();
 				this.orgBmp.RotateFlip(System.Drawing.RotateFlipType.Rotate90FlipNone);
-				cBsize_TextChanged(sender,e);
+				cBsize_SelectedIndexChanged(sender,e);
 			}
 			catch (System.SystemException ee)
 			{
@@ -1147,7 +1147,7 @@ namespace pgm
 				if (this.orgBmp == null) return;
 				this.orgBmp = (System.Drawing.Bitmap)this.orgBmp.Clone();
 				this.orgBmp.RotateFlip(System.Drawing.RotateFlipType.Rotate270FlipNone);
-				cBsize_TextChanged(sender,e);
+				cBsize_SelectedIndexChanged(sender,e);
 			}
 			catch (System.SystemException ee)
 			{
