@@ -128,7 +128,6 @@ namespace CImg
             try
             {
                 int x, y, i;
-                PixelFormat format = PixelFormat.Format24bppRgb;
                 Bitmap bmp_mono = new Bitmap(inBmp.Width, inBmp.Height, PixelFormat.Format24bppRgb);
 
                 //inBmp の白黒化
@@ -137,7 +136,7 @@ namespace CImg
                 Rectangle rect = new Rectangle(0, 0, bmp_mono.Width, bmp_mono.Height);
                 // The bytes are copied out and the bits unlocked before the loop, so the loop
                 // reads only the managed copy and must keep using bmData.Stride from the lock.
-                BitmapData bmData = bmp_mono.LockBits(rect, ImageLockMode.ReadWrite, format);
+                BitmapData bmData = bmp_mono.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
                 IntPtr ptr = bmData.Scan0;
 
                 int length = bmData.Stride * inBmp.Height;
@@ -467,8 +466,7 @@ namespace CImg
                         case 0x501B:
                             //exif情報に含まれる撮影時のサムネimage
                             ImageConverter converter = new ImageConverter();
-                            Byte[] infoBytes = p.Value;
-                            thumbImg = (Image)converter.ConvertFrom(infoBytes);
+                            thumbImg = (Image)converter.ConvertFrom(p.Value);
 
                             break;
                         default:
@@ -827,7 +825,7 @@ namespace CImg
             // with the same size.
             if (bMatrix == null || y < 0 || y >= bMatrix.GetLength(1) || x < 0 || x >= bMatrix.GetLength(0)) return Color.Black;
             
-            return Color.FromArgb((int)rMatrix[x, y], (int)gMatrix[x, y], (int)bMatrix[x, y]);
+            return Color.FromArgb(rMatrix[x, y], gMatrix[x, y], bMatrix[x, y]);
         }
 
         #endregion

@@ -124,14 +124,11 @@ namespace pgm
 		{
 			try
 			{
-				SearchOption opt;
-
 				this.selectedPath = path;
 				DirectoryInfo di = new DirectoryInfo(path);
-				// Subfolders are searched too, and only files matching *.jpg are listed.
-				opt = SearchOption.AllDirectories;
 				this.listFname.Clear();
-				FileInfo[] infos = di.GetFiles("*.jpg", opt); //拡張子jpgのみ
+				// Subfolders are searched too, and only files matching *.jpg are listed.
+				FileInfo[] infos = di.GetFiles("*.jpg", SearchOption.AllDirectories); //拡張子jpgのみ
 				for (int i=0; i<infos.Length ; i++)
 				{
 					listFname.Add(infos[i].FullName);
@@ -870,7 +867,6 @@ namespace pgm
 			// f2 uses the full-resolution size so the saved or printed stamp matches its look on
 			// the zoomed screen.
 			Font f2 = new Font(gFont.Name,gFontSizeOrg,gFont.Style,gFont.Unit);
-			Size txtSize = TextRenderer.MeasureText(text,gFont);
 			TextRenderer.DrawText(gr,text,f2 , gDrawRectOrg, gColor);
 			gr.Dispose();
 			f2.Dispose();
