@@ -23,7 +23,7 @@ public class CimgTests
     }
 
     [Fact]
-    public void L1_ReadingAPhotoGivesA24bppCopyItsSizeNameDateAndThumbnail()
+    public void ReadingAPhotoGivesA24bppCopyItsSizeNameDateAndThumbnail()
     {
         Cimg cimg = new Cimg();
         Bitmap bmp = null;
@@ -37,7 +37,7 @@ public class CimgTests
     }
 
     [Fact]
-    public void L1_APhotoWithoutADateGivesNullAndNoThumbnailAfterOneWithThem()
+    public void APhotoWithoutADateGivesNullAndNoThumbnailAfterOneWithThem()
     {
         Cimg cimg = new Cimg();
         Bitmap bmp = null;
@@ -48,7 +48,7 @@ public class CimgTests
     }
 
     [Fact]
-    public void L2_TablesOfABitmapHoldLuminanceHistogramAndColoursRowByStride()
+    public void TablesOfABitmapHoldLuminanceHistogramAndColoursRowByStride()
     {
         Cimg cimg = new Cimg(Known());
         Assert.Equal(255, cimg.getY(9, 2));
@@ -69,7 +69,7 @@ public class CimgTests
     }
 
     [Fact]
-    public void L2_PlacesOutsideThePictureGiveZeroOrBlack()
+    public void PlacesOutsideThePictureGiveZeroOrBlack()
     {
         Cimg cimg = new Cimg(Known());
         Assert.Equal(0, cimg.getY(10, 0));
@@ -80,7 +80,7 @@ public class CimgTests
     }
 
     [Fact]
-    public void L3_MonoGivesEachPixelItsWeightedGray()
+    public void MonoGivesEachPixelItsWeightedGray()
     {
         Bitmap gray = new Cimg().mono(Known());
         Assert.Equal(Color.FromArgb(76, 76, 76).ToArgb(), gray.GetPixel(0, 1).ToArgb());
@@ -88,7 +88,7 @@ public class CimgTests
     }
 
     [Fact]
-    public void L4_EditedPixelsAreWrittenBackIntoABitmap()
+    public void EditedPixelsAreWrittenBackIntoABitmap()
     {
         Cimg cimg = new Cimg(Known());
         cimg.setPixel(0, 0, Color.Blue);

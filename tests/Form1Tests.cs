@@ -81,7 +81,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P1_StartedWithTwoPhotosTheWindowPaintsTheFirst()
+    public void StartedWithTwoPhotosTheWindowPaintsTheFirst()
     {
         Process p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pgm.exe") + "\" \"" + A + "\" \"" + B + "\"") { UseShellExecute = false });
         try
@@ -105,7 +105,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P1_P5_StartShowsTheFirstWithNextOnAndPrevOffAndTheButtonsStopAtTheEnds()
+    public void StartShowsTheFirstWithNextOnAndPrevOffAndTheButtonsStopAtTheEnds()
     {
         Form1 f = Open(A, B);
         Call(f, "nextPrevFile");
@@ -126,7 +126,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P2_AFolderListsItsPhotosWithSubfoldersAndShowsTheFirst()
+    public void AFolderListsItsPhotosWithSubfoldersAndShowsTheFirst()
     {
         Form1 f = Open();
         Call(f, "listTopDirs", CimgTests.Photo("dated"));
@@ -138,7 +138,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P3_OpenedFilesShowTheFirst()
+    public void OpenedFilesShowTheFirst()
     {
         Form1 f = Open(A, B);
         Assert.Equal("a.jpg: 2024/05/06 07:08:09", Status(f));
@@ -149,7 +149,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P4_AFolderDroppedOnTheWindowIsOpened()
+    public void AFolderDroppedOnTheWindowIsOpened()
     {
         Form1 f = Open();
         DataObject data = new DataObject(DataFormats.FileDrop, new[] { CimgTests.Photo("dated") });
@@ -163,7 +163,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P6_ZoomShrinksThePhotoFitsTheWindowAndKeepsTheDateInPlace()
+    public void ZoomShrinksThePhotoFitsTheWindowAndKeepsTheDateInPlace()
     {
         Form1 f = Open(A);
         Mouse(f, "Down", 40, 100);
@@ -184,7 +184,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P7_AClickOrDragDrawsTheDateThereButNotOnAPhotoWithoutOne()
+    public void AClickOrDragDrawsTheDateThereButNotOnAPhotoWithoutOne()
     {
         Form1 f = Open(A);
         Mouse(f, "Down", 10, 10);
@@ -202,7 +202,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P8_AnotherDateFormatRedrawsTheDate()
+    public void AnotherDateFormatRedrawsTheDate()
     {
         Form1 f = Open(A);
         Mouse(f, "Down", 10, 10);
@@ -213,7 +213,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P9_TheChosenFontAndColourRedrawTheDate()
+    public void TheChosenFontAndColourRedrawTheDate()
     {
         Form1 f = Open(A);
         Mouse(f, "Down", 10, 10);
@@ -227,7 +227,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P10_RotationTurnsThePhoto()
+    public void RotationTurnsThePhoto()
     {
         Form1 f = Open(A);
         ((Bitmap)Get(f, "orgBmp")).SetPixel(0, 0, Color.Red);
@@ -243,7 +243,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P11_TheSavedPhotoIsFullSizeWithTheDateWhereItShowsZoomed()
+    public void TheSavedPhotoIsFullSizeWithTheDateWhereItShowsZoomed()
     {
         Form1 f = Open(A);
         ((ComboBox)Get(f, "cBsize")).SelectedIndex = 1;
@@ -257,7 +257,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P12_ThePreviewPageHoldsThePhotoFittedToTheMargins()
+    public void ThePreviewPageHoldsThePhotoFittedToTheMargins()
     {
         Form1 f = Open(A);
         Bitmap page = PreviewPage(f);
@@ -272,7 +272,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P13_ThePageSetupIsThePageThatPrints()
+    public void ThePageSetupIsThePageThatPrints()
     {
         Form1 f = Open(A);
         ((PageSetupDialog)Get(f, "pageSetupDialog1")).PageSettings.Margins = new Margins(250, 250, 100, 100);
@@ -283,7 +283,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P14_PrintingPutsThePhotoOnAPageOfThePrinter()
+    public void PrintingPutsThePhotoOnAPageOfThePrinter()
     {
         string folder = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
         Directory.CreateDirectory(folder);
@@ -292,7 +292,7 @@ public class Form1Tests
         Click(f, "PMenuItemPrint_Click");
 
         // cups-pdf writes the page into the user's folder PDF; it is read back at 20 dpi.
-        string png = Path.Combine(Path.GetTempPath(), "P14.png");
+        string png = Path.Combine(Path.GetTempPath(), "printed.png");
         File.Delete(png);
         for (int i = 0; i < 60 && !File.Exists(png); i++)
         {
@@ -308,7 +308,7 @@ public class Form1Tests
     }
 
     [Fact]
-    public void P15_CloseClosesTheWindow()
+    public void CloseClosesTheWindow()
     {
         Form1 f = Open(A);
         Click(f, "FMenuItemClose_Click");
